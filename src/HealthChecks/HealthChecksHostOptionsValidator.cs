@@ -1,0 +1,6 @@
+using Microsoft.Extensions.Options;
+using System.ComponentModel.DataAnnotations;
+namespace Jalnovik.AspNetCore.HealthChecks {
+    [OptionsValidator]
+    internal sealed partial class HealthChecksHostOptionsValidator : IValidateOptions<HealthChecksHostOptions> {}
+}

@@ -1,0 +1,12 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
+
+namespace Jalnovik.AspNetCore.ModelBinding;
+
+internal class PropertyValueProviderFactory : IValueProviderFactory {
+  public Task CreateValueProviderAsync([NotNull] ValueProviderFactoryContext context) {
+    context.ValueProviders.Add(new PropertyValueProvider(PropertyBindingSource.BindingSource));
+    return Task.CompletedTask;
+  }
+}
