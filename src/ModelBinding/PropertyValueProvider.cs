@@ -6,15 +6,16 @@ using Microsoft.AspNetCore.Mvc.ModelBinding;
 namespace Jalnovik.AspNetCore.ModelBinding;
 
 internal class PropertyValueProvider(
-  BindingSource bindingSource
+  BindingSource bindingSource,
+  IDictionary<object, object?> properties
 ) : BindingSourceValueProvider(bindingSource) {
   #region IValueProvider members
 
   /// <inheritdoc/>
-  public override bool ContainsPrefix(string prefix) => true;
+  public override bool ContainsPrefix(string prefix) => properties.ContainsKey(prefix);
 
   /// <inheritdoc/>
-  public override ValueProviderResult GetValue(string key) => new((Microsoft.Extensions.Primitives.StringValues)"mock data", CultureInfo.InvariantCulture);
+  public override ValueProviderResult GetValue(string key) => properties.TryGetValue(key, out object? value) ? new((Microsoft.Extensions.Primitives.StringValues)Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture) : ValueProviderResult.None;
 
   #endregion
 }

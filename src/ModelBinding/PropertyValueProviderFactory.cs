@@ -6,7 +6,7 @@ namespace Jalnovik.AspNetCore.ModelBinding;
 
 internal class PropertyValueProviderFactory : IValueProviderFactory {
   public Task CreateValueProviderAsync([NotNull] ValueProviderFactoryContext context) {
-    context.ValueProviders.Add(new PropertyValueProvider(PropertyBindingSource.BindingSource));
+    context.ValueProviders.Add(new PropertyValueProvider(PropertyBindingSource.BindingSource, context.ActionContext.ActionDescriptor.Properties));
     return Task.CompletedTask;
   }
 }

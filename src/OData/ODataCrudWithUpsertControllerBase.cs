@@ -25,7 +25,7 @@ public abstract class ODataCrudWithUpsertControllerBase<TEntity, TDbContext> : O
     [ProducesResponseType( StatusCodes.Status204NoContent )]
     [ProducesResponseType( StatusCodes.Status404NotFound )]
     [ProducesDefaultResponseType( typeof( ApiErrorJsonResponse<ProblemDetails> ) )]
-    public virtual async Task<ActionResult<TEntity>> Put( Guid key, [FromBody] TEntity upsertEntity )
+    public override async Task<ActionResult<TEntity>> Put( Guid key, [FromBody] TEntity upsertEntity )
     {
         var entity = await dbContext.Set<TEntity>()
             .FindAsync( [ key ], HttpContext.RequestAborted )

@@ -1,7 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 
-namespace Jalnovik.AspNetCore;
+namespace Jalnovik.AssemblyUtilities;
 
 internal static class EntryAssemblyUtils
 {
@@ -54,7 +54,7 @@ internal static class EntryAssemblyUtils
     [RequiresUnreferencedCode("Uses reflection to get entry assembly information.")]
     private static TResult? GetFromEntryAssembly<TResult>(Func<Assembly, TResult?> valueSelector)
     {
-        var assembly = Assembly.GetEntryAssembly();
+        var assembly = EntryAssemblyTestUtils.GetEntryAssembly();
         if (assembly == null)
         {
             return default(TResult?);
