@@ -15,6 +15,7 @@ public class Widget
     public Guid Id { get; set; }
     public string Name { get; set; } = string.Empty;
     [ODataNotUpdate] public string Code { get; set; } = string.Empty;
+    [OpenApiIgnore] public string? Secret { get; set; }
 }
 
 public class Gadget
@@ -111,7 +112,7 @@ public class WeatherForecastController : ApiControllerBase
 
 [Route("api/[controller]")]
 [AutoAddProducesResponseType(typeof(ProblemDetails), 418)]
-[AutoAddProduces("application/json", "text/csv")]
+[AutoAddProduces("application/json", "text/csv", ResponseType = typeof(Measure))]
 public class DocumentedController : ApiControllerBase
 {
     [HttpGet]
