@@ -1,7 +1,10 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Jalnovik.AspNetCore.OData;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Mvc.Controllers;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -39,7 +42,12 @@ public class ODataTests
     [Fact]
     public async Task UpsertPutCreatesANewKeyAndUpdatesAnExistingOne()
     {
-        HttpClient client = await TestApp.ClientAsync();
+        WebApplication app = await TestApp.StartAsync();
+        Assert.All(
+            app.Services.GetRequiredService<IActionDescriptorCollectionProvider>().ActionDescriptors.Items
+                .OfType<ControllerActionDescriptor>().Where(action => action.ControllerName == "Gadgets" && action.ActionName == "Put"),
+            action => Assert.Equal(typeof(ODataCrudWithUpsertControllerBase<Gadget, TestDbContext>), action.MethodInfo.DeclaringType));
+        HttpClient client = app.GetTestClient();
         Guid id = Guid.NewGuid();
 
         HttpResponseMessage created = await client.PutAsJsonAsync($"/odata/Gadgets/{id}", new { Id = id, Name = "New" });

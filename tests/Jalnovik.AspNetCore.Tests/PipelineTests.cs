@@ -3,10 +3,15 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Security.Claims;
 using System.Text.Json;
+using Asp.Versioning;
 using Jalnovik.AspNetCore.Middlewares;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using ZstdSharp;
 
@@ -87,6 +92,22 @@ public class PipelineTests
             () => TestApp.StartAsync(options => options.ODataRoutePrefix = "o data"));
 
         Assert.Contains("ODataRoutePrefix cannot contain spaces.", exception.Message);
+    }
+
+    [Fact]
+    public async Task FrameworkOptionsRunWithTheValuesOfAspNetCoreOptions()
+    {
+        IServiceProvider services = (await TestApp.StartAsync(options => options.MultipartBodyLengthLimit = 1024)).Services;
+
+        RouteOptions route = services.GetRequiredService<IOptions<RouteOptions>>().Value;
+        Assert.True(route.LowercaseUrls);
+        Assert.Contains("apiVersion", route.ConstraintMap.Keys);
+        FormOptions form = services.GetRequiredService<IOptions<FormOptions>>().Value;
+        Assert.Equal((1024, 256), (form.MultipartBodyLengthLimit, form.KeyLengthLimit));
+        ApiBehaviorOptions behavior = services.GetRequiredService<IOptions<ApiBehaviorOptions>>().Value;
+        Assert.True(behavior.SuppressInferBindingSourcesForParameters);
+        Assert.NotNull(behavior.InvalidModelStateResponseFactory);
+        Assert.True(services.GetRequiredService<IOptions<ApiVersioningOptions>>().Value.ReportApiVersions);
     }
 
     [Fact]

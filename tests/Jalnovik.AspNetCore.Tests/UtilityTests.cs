@@ -46,7 +46,8 @@ public class UtilityTests
         {
             CorsOptions = new CorsOptions { PolicyName = "p", AllowAnyOrigin = true, AllowAnyMethod = true, AllowAnyHeader = true, AllowCredentials = true },
             ForwardedHeadersOptions = new JalnovikForwardedHeadersOptions { ForwardedHeaders = ["XForwardedFor", "XForwardedBogus"] },
-            ODataRoutePrefix = "o data"
+            ODataRoutePrefix = "o data",
+            HealthChecksHostOptions = new() { Path = "" }
         };
         ValidateOptionsResult result = validator.Validate(null, options);
 
@@ -54,6 +55,22 @@ public class UtilityTests
         Assert.Contains("AllowCredentials cannot be true when AllowAnyOrigin is enabled.", result.FailureMessage);
         Assert.Contains("Invalid value in ForwardedHeaders: 'XForwardedBogus'.", result.FailureMessage);
         Assert.Contains("ODataRoutePrefix cannot contain spaces.", result.FailureMessage);
+        Assert.Contains("HealthChecksHostOptions.Path", result.FailureMessage);
+    }
+
+    [Fact]
+    public void ApplicationEnvironmentDefaultsComeFromTheEntryAssemblyDelegate()
+    {
+        Func<System.Reflection.Assembly> original = EntryAssemblyTestUtils.GetEntryAssembly;
+        EntryAssemblyTestUtils.GetEntryAssembly = () => typeof(UtilityTests).Assembly;
+        try
+        {
+            Assert.Equal("Jalnovik.AspNetCore.Tests", new ApplicationEnvironment().AppName);
+        }
+        finally
+        {
+            EntryAssemblyTestUtils.GetEntryAssembly = original;
+        }
     }
 
     [Fact]
