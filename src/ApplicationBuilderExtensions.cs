@@ -1,4 +1,3 @@
-using Asp.Versioning.Builder;
 using Jalnovik.AspNetCore.Middlewares;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Hosting;
