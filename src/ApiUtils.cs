@@ -78,11 +78,11 @@ public static class ApiUtils
         }
 
         string normalized = ipAddress.Trim();
-        // X-Forwarded-For may contain multiple IPs. Use the first one.
-        int commaIndex = normalized.IndexOf(',', StringComparison.Ordinal);
+        // X-Forwarded-For may contain multiple IPs. Use the last one, which the nearest proxy added; the first is set by the client.
+        int commaIndex = normalized.LastIndexOf(',');
         if (commaIndex >= 0)
         {
-            normalized = normalized[..commaIndex];
+            normalized = normalized[(commaIndex + 1)..];
         }
 
         normalized = normalized.Trim();

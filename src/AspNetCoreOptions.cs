@@ -34,14 +34,14 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
 
     private const long DefaultBodyLengthLimit = 1500000000L;
 
-    private static readonly RouteOptions DefaultRouteOptions = new RouteOptions
+    private static RouteOptions DefaultRouteOptions => new RouteOptions
     {
         AppendTrailingSlash = false,
         LowercaseUrls = true,
         LowercaseQueryStrings = false
     };
 
-    private static readonly JalnovikForwardedHeadersOptions DefaultForwardedHeadersOptions =
+    private static JalnovikForwardedHeadersOptions DefaultForwardedHeadersOptions =>
         new JalnovikForwardedHeadersOptions
         {
             ForwardedHeaders = ["XForwardedFor", "XForwardedProto"],
@@ -50,7 +50,7 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
             AllowAllProxies = false
         };
 
-    private static readonly CorsOptions DefaultCorsAllowAllOptions = new CorsOptions
+    private static CorsOptions DefaultCorsAllowAllOptions => new CorsOptions
     {
         PolicyName = "AllowAll",
         AllowAnyOrigin = true,
@@ -60,21 +60,21 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
     };
 
     [UnconditionalSuppressMessage("Trimming", "IL2026:Members annotated with 'RequiresUnreferencedCodeAttribute' require dynamic access otherwise can break functionality when trimming application code", Justification = "Reviewed")]
-    private static readonly OpenApiInfo DefaultOpenApiInfo = new OpenApiInfo
+    private static OpenApiInfo DefaultOpenApiInfo => new OpenApiInfo
     {
         Title = GetAssemblyTitle(),
         Description = GetAssemblyDescription(),
         Version = GetAssemblyInformationalVersion()
     };
 
-    private static readonly ApiExplorerOptions DefaultApiExplorerOptions = new ApiExplorerOptions
+    private static ApiExplorerOptions DefaultApiExplorerOptions => new ApiExplorerOptions
     {
         GroupNameFormat = "'v'VVV",
         SubstituteApiVersionInUrl = true,
         AssumeDefaultVersionWhenUnspecified = true
     };
 
-    private static readonly ApiVersioningOptions DefaultApiVersioningOptions = new ApiVersioningOptions
+    private static ApiVersioningOptions DefaultApiVersioningOptions => new ApiVersioningOptions
     {
         DefaultApiVersion = new ApiVersion(1, 0),
         ApiVersionReader = ApiVersionReader.Combine(
@@ -87,12 +87,12 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
         UnsupportedApiVersionStatusCode = 400
     };
 
-    private static readonly ApiBehaviorOptions DefaultApiBehaviorOptions = new ApiBehaviorOptions
+    private static ApiBehaviorOptions DefaultApiBehaviorOptions => new ApiBehaviorOptions
     {
         SuppressInferBindingSourcesForParameters = true
     };
 
-    private static readonly FormOptions DefaultFormOptions = new FormOptions
+    private static FormOptions DefaultFormOptions => new FormOptions
     {
         BufferBody = true,
         BufferBodyLengthLimit = DefaultBodyLengthLimit,
@@ -106,7 +106,7 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
         MultipartBodyLengthLimit = DefaultBodyLengthLimit
     };
 
-    private static readonly RequestLocalizationOptions DefaultRequestLocalizationOptions =
+    private static RequestLocalizationOptions DefaultRequestLocalizationOptions =>
         new RequestLocalizationOptions
         {
             RequestCultureProviders =

@@ -54,6 +54,10 @@ public static class AssemblyLoaderUtils
 		ArgumentNullException.ThrowIfNull(member);
 		var attributes = member.GetCustomAttributesData()
 			.Where(ca => ca.AttributeType == attributeType || attributeType.IsAssignableFrom(ca.AttributeType))
+			.Concat(inherit && member is Type { BaseType: { } baseType }
+				? GetCustomAttributesSafe(baseType, attributeType, true).Cast<CustomAttributeData>()
+					.Where(ca => ca.AttributeType.GetCustomAttribute<AttributeUsageAttribute>()?.Inherited ?? true)
+				: [])
 			.ToArray();
 		return attributes;
 	}

@@ -165,6 +165,8 @@ public sealed class AutoAddProducesResponseTypeAttribute : Attribute, IControlle
 
 		public Type? Type => attribute.Type;
 
+		public string? Description => attribute.Description;
+
 		public void SetContentTypes(MediaTypeCollection contentTypes)
 		{
 			ArgumentNullException.ThrowIfNull(contentTypes);

@@ -121,16 +121,16 @@ public class GlobalExceptionHandler : IExceptionHandler
         switch (logLevel)
         {
             case LogLevel.Trace:
-                this.logger.LogTrace(message, exception);
+                this.logger.LogTrace(exception, message);
                 break;
             case LogLevel.Debug:
-                this.logger.LogDebug(message, exception);
+                this.logger.LogDebug(exception, message);
                 break;
             case LogLevel.Information:
-                this.logger.LogInformation(message, exception);
+                this.logger.LogInformation(exception, message);
                 break;
             case LogLevel.Warning:
-                this.logger.LogWarning(message, exception);
+                this.logger.LogWarning(exception, message);
                 break;
             case LogLevel.Error:
                 this.logger.LogError(exception, message);

@@ -119,7 +119,7 @@ public record JalnovikForwardedHeadersOptions: IValidatableObject {
 			}
 
 			// Security warning for XForwardedHost
-			if (ForwardedHeaders.Any(h => h.Equals(nameof(ForwardedHeadersFlags.XForwardedHost), StringComparison.OrdinalIgnoreCase))) {
+			if (ForwardedHeaders.Any(h => string.Equals(h, nameof(ForwardedHeadersFlags.XForwardedHost), StringComparison.OrdinalIgnoreCase))) {
 				yield return new ValidationResult(
 					"ForwardedHeaders contains 'XForwardedHost' which can enable host header attacks. Consider using only 'XForwardedFor' and 'XForwardedProto'.",
 					[nameof(ForwardedHeaders)]
@@ -127,7 +127,7 @@ public record JalnovikForwardedHeadersOptions: IValidatableObject {
 			}
 
 			// Warning if 'All' is used
-			if (ForwardedHeaders.Any(h => h.Equals(nameof(ForwardedHeadersFlags.All), StringComparison.OrdinalIgnoreCase))) {
+			if (ForwardedHeaders.Any(h => string.Equals(h, nameof(ForwardedHeadersFlags.All), StringComparison.OrdinalIgnoreCase))) {
 				yield return new ValidationResult(
 					"ForwardedHeaders contains 'All' which includes XForwardedHost and can enable host header attacks. Consider explicitly specifying only the headers you need.",
 					[nameof(ForwardedHeaders)]
@@ -135,7 +135,7 @@ public record JalnovikForwardedHeadersOptions: IValidatableObject {
 			}
 
 			// Warning if mixing 'None' with other values
-			if (ForwardedHeaders.Any(h => h.Equals(nameof(ForwardedHeadersFlags.None), StringComparison.OrdinalIgnoreCase)) && ForwardedHeaders.Length > 1) {
+			if (ForwardedHeaders.Any(h => string.Equals(h, nameof(ForwardedHeadersFlags.None), StringComparison.OrdinalIgnoreCase)) && ForwardedHeaders.Length > 1) {
 				yield return new ValidationResult(
 					"ForwardedHeaders contains 'None' along with other values. 'None' should be used alone.",
 					[nameof(ForwardedHeaders)]
@@ -143,7 +143,7 @@ public record JalnovikForwardedHeadersOptions: IValidatableObject {
 			}
 
 			// Warning if mixing 'All' with other values
-			if (ForwardedHeaders.Any(h => h.Equals(nameof(ForwardedHeadersFlags.All), StringComparison.OrdinalIgnoreCase)) && ForwardedHeaders.Length > 1) {
+			if (ForwardedHeaders.Any(h => string.Equals(h, nameof(ForwardedHeadersFlags.All), StringComparison.OrdinalIgnoreCase)) && ForwardedHeaders.Length > 1) {
 				yield return new ValidationResult(
 					"ForwardedHeaders contains 'All' along with other values. 'All' should be used alone.",
 					[nameof(ForwardedHeaders)]

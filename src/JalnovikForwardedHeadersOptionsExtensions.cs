@@ -31,10 +31,11 @@ public static class JalnovikForwardedHeadersOptionsExtensions {
 			RequireHeaderSymmetry = options.RequireHeaderSymmetry
 		};
 
-		// Clear default allowlists if not allowing all proxies
-		if (!options.AllowAllProxies) {
-			forwardedHeadersOptions.KnownNetworks.Clear();
-			forwardedHeadersOptions.KnownIPNetworks.Clear();
+		// Clear default allowlists, so that only the configured ones apply; allowing all proxies clears the default proxy too
+		forwardedHeadersOptions.KnownNetworks.Clear();
+		forwardedHeadersOptions.KnownIPNetworks.Clear();
+		if (options.AllowAllProxies) {
+			forwardedHeadersOptions.KnownProxies.Clear();
 		}
 
 		// Add known proxies

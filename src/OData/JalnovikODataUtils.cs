@@ -15,7 +15,11 @@ public static class JalnovikODataUtils
         var builder = new ODataConventionModelBuilder();
         var assemblies = AppDomain.CurrentDomain.GetAssemblies();
         var configurators = assemblies
-            .SelectMany( assembly => assembly.GetTypes() )
+            .SelectMany( assembly =>
+            {
+                try { return assembly.GetTypes(); }
+                catch ( ReflectionTypeLoadException ex ) { return ex.Types.OfType<Type>(); }
+            } )
             .Where( type =>
                 typeof( IEdmModelConfigurator ).IsAssignableFrom( type )
                 && !type.IsAbstract

@@ -22,7 +22,7 @@ public abstract class ODataSingletonController<TSingleton> : ODataController
     [HttpPatch]
     public IActionResult Patch( [FromBody] Delta<TSingleton> item )
     {
-        if( singleton is null )
+        if( item is null )
             return BadRequest();
         
         item.Patch( singleton );

@@ -24,6 +24,7 @@ public class ApiVersionOperationFilter : IOperationFilter
         bool hasApiVersionAttribute = versionedAttributes.OfType<ApiVersionAttribute>().Any();
 
         bool hasVersionedRoute = context.ApiDescription.RelativePath?.Contains("{version:", StringComparison.OrdinalIgnoreCase) == true;
+        if (hasVersionedRoute) return; // the version comes from the path
         bool isRequired = !isVersionNeutral && (hasApiVersionAttribute || hasVersionedRoute);
 
         operation.Parameters.Add(new OpenApiParameter

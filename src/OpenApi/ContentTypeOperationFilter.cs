@@ -22,32 +22,29 @@ public class ContentTypeOperationFilter : IOperationFilter
         if (options.Value != null)
         {
             // OData
-            foreach (var key in options.Value.RouteComponents.Keys ?? [])
+            if (!options.Value.RouteComponents.Keys.Any(key => relativePath!.Contains(key)))
             {
-                if (!relativePath!.Contains(key))
+                string[] errorStatusCodes = ["400", "401", "403", "404", "500"];
+
+                foreach (var response in operation.Responses)
                 {
-                    string[] errorStatusCodes = ["400", "401", "403", "404", "500"];
+                    if (response.Value is not OpenApiResponse openApiResponse)
+                        continue;
 
-                    foreach (var response in operation.Responses)
+                    openApiResponse.Content = new Dictionary<string, OpenApiMediaType>(StringComparer.Ordinal)
                     {
-                        if (response.Value is not OpenApiResponse openApiResponse)
-                            continue;
+                        ["application/json"] = new OpenApiMediaType(),
+                        ["application/octet-stream"] = new OpenApiMediaType(),
+                        ["application/x-www-form-urlencoded"] = new OpenApiMediaType(),
+                        ["text/plain"] = new OpenApiMediaType()
+                    };
 
-                        openApiResponse.Content = new Dictionary<string, OpenApiMediaType>(StringComparer.Ordinal)
-                        {
-                            ["application/json"] = new OpenApiMediaType(),
-                            ["application/octet-stream"] = new OpenApiMediaType(),
-                            ["application/x-www-form-urlencoded"] = new OpenApiMediaType(),
-                            ["text/plain"] = new OpenApiMediaType()
-                        };
-
-                        if (errorStatusCodes.Contains(response.Key, StringComparer.Ordinal))
-                        {
-                            openApiResponse.Content.TryAdd("application/problem+json", new OpenApiMediaType());
-                        }
+                    if (errorStatusCodes.Contains(response.Key, StringComparer.Ordinal))
+                    {
+                        openApiResponse.Content.TryAdd("application/problem+json", new OpenApiMediaType());
                     }
-
                 }
+
             }
         }
     }

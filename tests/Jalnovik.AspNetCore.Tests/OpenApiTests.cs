@@ -1,4 +1,12 @@
 using System.Text.Json;
+using Jalnovik.AspNetCore.OpenApi;
+using Microsoft.AspNetCore.Mvc.ApiExplorer;
+using Microsoft.AspNetCore.OData;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using Microsoft.OData.Edm;
+using Microsoft.OpenApi;
+using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace Jalnovik.AspNetCore.Tests;
 
@@ -22,7 +30,7 @@ public class OpenApiTests
         Assert.Contains("$filter", query);
         Assert.Contains("$top", query);
         Assert.DoesNotContain("$filter", ParameterNames(paths.GetProperty("/api/weather-forecast/claim").GetProperty("get")));
-        Assert.True(paths.GetProperty("/api/documented").GetProperty("get").GetProperty("responses").TryGetProperty("418", out _));
+        Assert.Equal("Teapot", paths.GetProperty("/api/documented").GetProperty("get").GetProperty("responses").GetProperty("418").GetProperty("description").GetString());
     }
 
     [Fact]
@@ -43,5 +51,17 @@ public class OpenApiTests
         Assert.True(widget.TryGetProperty("code", out _));
         Assert.False(widget.TryGetProperty("secret", out _));
         Assert.Contains("""{"url":"v1/swagger.json","name":"v1"}""", await client.GetStringAsync("/swagger/index.js"));
+    }
+
+    [Fact]
+    public void ContentTypeFilterLeavesTheRoutesOfEveryODataComponentAlone()
+    {
+        ODataOptions odata = new ODataOptions().AddRouteComponents("odata", new EdmModel()).AddRouteComponents("v2", new EdmModel());
+        ContentTypeOperationFilter filter = new(new ServiceCollection().AddSingleton(Options.Create(odata)).BuildServiceProvider());
+        OpenApiOperation operation = new() { Responses = new() { ["200"] = new OpenApiResponse { Content = new Dictionary<string, OpenApiMediaType> { ["application/json;odata.metadata=minimal"] = new() } } } };
+
+        filter.Apply(operation, new OperationFilterContext(new ApiDescription { RelativePath = "v2/widgets" }, null!, null!, null!, null!));
+
+        Assert.Equal(["application/json;odata.metadata=minimal"], ((OpenApiResponse)operation.Responses["200"]).Content!.Keys);
     }
 }

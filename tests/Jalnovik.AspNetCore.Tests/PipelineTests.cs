@@ -12,6 +12,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using ZstdSharp;
 
@@ -76,11 +77,14 @@ public class PipelineTests
     [InlineData("Production", HttpStatusCode.InternalServerError)]
     public async Task UnhandledExceptionsAnswerProblemDetails(string environment, HttpStatusCode expected)
     {
-        HttpClient client = await TestApp.ClientAsync(environment: environment);
+        WebApplication app = await TestApp.StartAsync(environment: environment);
+        ListLogger<GlobalExceptionHandler> log = new();
+        app.Services.GetRequiredService<ILoggerFactory>().AddProvider(log);
 
-        HttpResponseMessage response = await client.GetAsync("/api/weather-forecast/throw");
+        HttpResponseMessage response = await app.GetTestClient().GetAsync("/api/weather-forecast/throw");
 
         Assert.Equal(expected, response.StatusCode);
+        Assert.IsType<KeyNotFoundException>(log.Entries.Single(entry => entry.Message.StartsWith("Unhandled exception during request")).Exception);
         Assert.Equal("application/problem+json", response.Content.Headers.ContentType?.MediaType);
         Assert.Equal((int)expected, (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("status").GetInt32());
     }
@@ -97,6 +101,7 @@ public class PipelineTests
     [Fact]
     public async Task FrameworkOptionsRunWithTheValuesOfAspNetCoreOptions()
     {
+        await TestApp.StartAsync(options => options.FormOptions.KeyLengthLimit = 8);
         IServiceProvider services = (await TestApp.StartAsync(options => options.MultipartBodyLengthLimit = 1024)).Services;
 
         RouteOptions route = services.GetRequiredService<IOptions<RouteOptions>>().Value;

@@ -111,7 +111,7 @@ public class WeatherForecastController : ApiControllerBase
 }
 
 [Route("api/[controller]")]
-[AutoAddProducesResponseType(typeof(ProblemDetails), 418)]
+[AutoAddProducesResponseType(typeof(ProblemDetails), 418, Description = "Teapot")]
 [AutoAddProduces("application/json", "text/csv", ResponseType = typeof(Measure))]
 public class DocumentedController : ApiControllerBase
 {

@@ -13,9 +13,13 @@ using Microsoft.Extensions.Options;
 
 namespace Jalnovik.AspNetCore.Tests;
 
-/// <summary>Records what is logged to it.</summary>
-internal sealed class ListLogger<T> : ILogger<T>
+/// <summary>Records what is logged to it, also as the provider of every category's logger.</summary>
+internal sealed class ListLogger<T> : ILogger<T>, ILoggerProvider
 {
+    public ILogger CreateLogger(string categoryName) => this;
+
+    public void Dispose() { }
+
     public List<(LogLevel Level, string Message, Exception? Exception, IReadOnlyList<KeyValuePair<string, object?>>? State)> Entries { get; } = [];
 
     public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
@@ -91,7 +95,8 @@ public class UtilityTests
 
         ForwardedHeadersOptions all = new JalnovikForwardedHeadersOptions { ForwardedHeaders = ["All"], AllowAllProxies = true }.ToForwardedHeadersOptions();
         Assert.Equal(ForwardedHeaders.All, all.ForwardedHeaders);
-        Assert.NotEmpty(all.KnownIPNetworks);
+        Assert.Empty(all.KnownIPNetworks);
+        Assert.Empty(all.KnownProxies);
     }
 
     [Theory]
@@ -106,7 +111,8 @@ public class UtilityTests
     {
         Assert.True(ApiUtils.IsLocalMachineIpAddress(null));
         Assert.True(ApiUtils.IsLocalMachineIpAddress("::ffff:127.0.0.1"));
-        Assert.True(ApiUtils.IsLocalMachineIpAddress("127.0.0.1, 203.0.113.9"));
+        Assert.False(ApiUtils.IsLocalMachineIpAddress("127.0.0.1, 203.0.113.9"));
+        Assert.True(ApiUtils.IsLocalMachineIpAddress("203.0.113.9, 127.0.0.1"));
         Assert.False(ApiUtils.IsLocalMachineIpAddress("203.0.113.9"));
         Assert.False(ApiUtils.IsLocalMachineIpAddress("not-an-ip"));
 
