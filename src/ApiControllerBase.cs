@@ -7,19 +7,19 @@ namespace Jalnovik.AspNetCore;
 /// Represents a base class for API controllers.
 /// </summary>
 [ApiController]
-[ProducesResponseType(typeof(ProblemDetails), 400, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 401, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 403, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 405, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 408, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 409, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 415, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 422, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 424, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 500, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 502, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 503, "application/problem+json")]
-[ProducesResponseType(typeof(ProblemDetails), 504, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status400BadRequest, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status401Unauthorized, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status403Forbidden, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status405MethodNotAllowed, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status408RequestTimeout, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status409Conflict, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status415UnsupportedMediaType, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status422UnprocessableEntity, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status424FailedDependency, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status500InternalServerError, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status502BadGateway, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status503ServiceUnavailable, "application/problem+json")]
+[ProducesResponseType(typeof(ProblemDetails), StatusCodes.Status504GatewayTimeout, "application/problem+json")]
 public abstract class ApiControllerBase : ControllerBase
 {
     /// <summary>

@@ -84,7 +84,7 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
             new MediaTypeApiVersionReader("version")),
         ReportApiVersions = true,
         AssumeDefaultVersionWhenUnspecified = true,
-        UnsupportedApiVersionStatusCode = 400
+        UnsupportedApiVersionStatusCode = StatusCodes.Status400BadRequest
     };
 
     private static ApiBehaviorOptions DefaultApiBehaviorOptions => new ApiBehaviorOptions

@@ -72,7 +72,7 @@ public class GlobalExceptionHandler : IExceptionHandler
             // Enrich known cancellation        
             if (exception is OperationCanceledException)
             {
-                problem.Status = 499; // Nginx convention — commonly logged     
+                problem.Status = StatusCodes.Status499ClientClosedRequest; // Nginx convention — commonly logged     
                 problem.Type = "about:blank";
                 problem.Title = "Client Closed Request";
                 problem.Detail =
@@ -143,7 +143,7 @@ public class GlobalExceptionHandler : IExceptionHandler
     
     private static int MapProblemDetailStatusCode(Exception ex) => ex switch
     {
-        OperationCanceledException          => 499,
+        OperationCanceledException          => StatusCodes.Status499ClientClosedRequest,
         ArgumentNullException               => StatusCodes.Status400BadRequest,
         ArgumentException                   => StatusCodes.Status400BadRequest,
         KeyNotFoundException                => StatusCodes.Status404NotFound,

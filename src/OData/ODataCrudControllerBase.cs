@@ -26,7 +26,7 @@ public abstract class ODataCrudControllerBase<TEntity, TDbContext> : ODataContro
 
     [HttpGet]
     [EnableQuery(MaxExpansionDepth = 1, PageSize = 100)]
-    [ProducesResponseType(200)]
+    [ProducesResponseType(StatusCodes.Status200OK)]
     [ProducesDefaultResponseType(typeof(ApiErrorJsonResponse<ProblemDetails>))]
     public virtual ActionResult<IQueryable<TEntity>> Get()
     {
@@ -36,8 +36,8 @@ public abstract class ODataCrudControllerBase<TEntity, TDbContext> : ODataContro
 
     [HttpGet("{key}")]
     [EnableQuery(MaxExpansionDepth = 1)]
-    [ProducesResponseType(200)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     [ProducesDefaultResponseType(typeof(ApiErrorJsonResponse<ProblemDetails>))]
     public virtual async Task<ActionResult<TEntity>> Get(Guid key)
     {
@@ -50,7 +50,7 @@ public abstract class ODataCrudControllerBase<TEntity, TDbContext> : ODataContro
     }
 
     [HttpPost]
-    [ProducesResponseType(201)]
+    [ProducesResponseType(StatusCodes.Status201Created)]
     [ProducesDefaultResponseType(typeof(ApiErrorJsonResponse<ProblemDetails>))]
     public virtual async Task<ActionResult<TEntity>> Post([FromBody] TEntity entity)
     {
@@ -60,8 +60,8 @@ public abstract class ODataCrudControllerBase<TEntity, TDbContext> : ODataContro
     }
 
     [HttpPut("{key}")]
-    [ProducesResponseType(200)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     [ProducesDefaultResponseType(typeof(ApiErrorJsonResponse<ProblemDetails>))]
     public virtual async Task<ActionResult<TEntity>> Put(Guid key, [FromBody] TEntity updatedEntity)
     {
@@ -79,8 +79,8 @@ public abstract class ODataCrudControllerBase<TEntity, TDbContext> : ODataContro
     }
 
     [HttpPatch("{key}")]
-    [ProducesResponseType(200)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(StatusCodes.Status200OK)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     [ProducesDefaultResponseType(typeof(ApiErrorJsonResponse<ProblemDetails>))]
     public virtual async Task<ActionResult<TEntity>> Patch(Guid key, Delta<TEntity> updatedEntity)
     {
@@ -97,8 +97,8 @@ public abstract class ODataCrudControllerBase<TEntity, TDbContext> : ODataContro
     }
 
     [HttpDelete("{key}")]
-    [ProducesResponseType(204)]
-    [ProducesResponseType(404)]
+    [ProducesResponseType(StatusCodes.Status204NoContent)]
+    [ProducesResponseType(StatusCodes.Status404NotFound)]
     [ProducesDefaultResponseType(typeof(ApiErrorJsonResponse<ProblemDetails>))]
     public virtual async Task<ActionResult> Delete(Guid key)
     {
