@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
 using Microsoft.OpenApi;
@@ -96,13 +97,13 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
     {
         BufferBody = true,
         BufferBodyLengthLimit = DefaultBodyLengthLimit,
-        MemoryBufferThreshold = 65536,
+        MemoryBufferThreshold = FormOptions.DefaultMemoryBufferThreshold,
         KeyLengthLimit = 256,
         ValueLengthLimit = 1048576,
-        ValueCountLimit = 1024,
+        ValueCountLimit = FormReader.DefaultValueCountLimit,
         MultipartBoundaryLengthLimit = 256,
         MultipartHeadersCountLimit = 32,
-        MultipartHeadersLengthLimit = 16384,
+        MultipartHeadersLengthLimit = MultipartReader.DefaultHeadersLengthLimit,
         MultipartBodyLengthLimit = DefaultBodyLengthLimit
     };
 

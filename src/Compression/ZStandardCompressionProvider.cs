@@ -25,9 +25,9 @@ public class ZStandardCompressionProvider : ICompressionProvider
         int quality = options.Level switch
         {
             CompressionLevel.Fastest => 1,
-            CompressionLevel.Optimal => 3,
-            CompressionLevel.SmallestSize => 22,
-            _ => 3,
+            CompressionLevel.Optimal => Compressor.DefaultCompressionLevel,
+            CompressionLevel.SmallestSize => Compressor.MaxCompressionLevel,
+            _ => Compressor.DefaultCompressionLevel,
         };
 
         return new CompressionStream(outputStream, quality, 0, leaveOpen: true);
