@@ -458,45 +458,45 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
         if (base.PrintMembers(builder))
             builder.Append(", ");
         builder.Append("Configuration = ");
-        builder.Append((object?)Configuration);
+        builder.Append(Configuration);
         builder.Append(", ApplicationType = ");
         builder.Append(ApplicationType.ToString());
         builder.Append(", RouteOptions = ");
-        builder.Append((object?)RouteOptions);
+        builder.Append(RouteOptions);
         builder.Append(", HealthChecksHostOptions = ");
-        builder.Append((object)HealthChecksHostOptions);
+        builder.Append(HealthChecksHostOptions);
         builder.Append(", OpenTelemetryOptions = ");
-        builder.Append((object)OpenTelemetryOptions);
+        builder.Append(OpenTelemetryOptions);
         builder.Append(", CorsOptions = ");
-        builder.Append((object)CorsOptions);
+        builder.Append(CorsOptions);
         builder.Append(", EnableApiExplorer = ");
         builder.Append(EnableApiExplorer.ToString());
         builder.Append(", OpenApiInfo = ");
-        builder.Append((object?)OpenApiInfo);
+        builder.Append(OpenApiInfo);
         builder.Append(", ApiExplorerOptions = ");
-        builder.Append((object?)ApiExplorerOptions);
+        builder.Append(ApiExplorerOptions);
         builder.Append(", ApiVersioningOptions = ");
-        builder.Append((object?)ApiVersioningOptions);
+        builder.Append(ApiVersioningOptions);
         builder.Append(", ApiBehaviorOptions = ");
-        builder.Append((object?)ApiBehaviorOptions);
+        builder.Append(ApiBehaviorOptions);
         builder.Append(", ForwardedHeadersOptions = ");
-        builder.Append((object)ForwardedHeadersOptions);
+        builder.Append(ForwardedHeadersOptions);
         builder.Append(", RequestLocalizationOptions = ");
-        builder.Append((object?)RequestLocalizationOptions);
+        builder.Append(RequestLocalizationOptions);
         builder.Append(", DependencyContainedResources = ");
-        builder.Append((object?)DependencyContainedResources);
+        builder.Append(DependencyContainedResources);
         builder.Append(", MultipartBodyLengthLimit = ");
         builder.Append(MultipartBodyLengthLimit.ToString());
         builder.Append(", FormOptions = ");
-        builder.Append((object?)FormOptions);
+        builder.Append(FormOptions);
         builder.Append(", GlobalRateLimitExcludePathSegments = ");
-        builder.Append((object?)GlobalRateLimitExcludePathSegments);
+        builder.Append(GlobalRateLimitExcludePathSegments);
         builder.Append(", TypeInfoResolver = ");
-        builder.Append((object?)TypeInfoResolver);
+        builder.Append(TypeInfoResolver);
         builder.Append(", ODataRoutePrefix = ");
-        builder.Append((object?)ODataRoutePrefix);
+        builder.Append(ODataRoutePrefix);
         builder.Append(", ODataModelConfigurations = ");
-        builder.Append((object?)ODataModelConfigurations);
+        builder.Append(ODataModelConfigurations);
         return true;
     }
 
@@ -528,7 +528,7 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
         return num;
     }
 
-    public virtual bool Equals(AspNetCoreOptions? other) => (object)this == (object?)other || (base.Equals((ApplicationEnvironment?)other) && EqualityComparer<IConfiguration?>.Default.Equals(Configuration, other!.Configuration) && EqualityComparer<AspNetCoreApplicationType>.Default.Equals(ApplicationType, other.ApplicationType) && EqualityComparer<RouteOptions>.Default.Equals(RouteOptions, other.RouteOptions) && EqualityComparer<HealthChecksHostOptions>.Default.Equals(HealthChecksHostOptions, other.HealthChecksHostOptions) && EqualityComparer<OpenTelemetryOptions>.Default.Equals(OpenTelemetryOptions, other.OpenTelemetryOptions) && EqualityComparer<CorsOptions>.Default.Equals(CorsOptions, other.CorsOptions) && EqualityComparer<bool>.Default.Equals(EnableApiExplorer, other.EnableApiExplorer) && EqualityComparer<OpenApiInfo?>.Default.Equals(OpenApiInfo, other.OpenApiInfo) && EqualityComparer<ApiExplorerOptions?>.Default.Equals(ApiExplorerOptions, other.ApiExplorerOptions) && EqualityComparer<ApiVersioningOptions?>.Default.Equals(ApiVersioningOptions, other.ApiVersioningOptions) && EqualityComparer<ApiBehaviorOptions?>.Default.Equals(ApiBehaviorOptions, other.ApiBehaviorOptions) && EqualityComparer<JalnovikForwardedHeadersOptions>.Default.Equals(ForwardedHeadersOptions, other.ForwardedHeadersOptions) && EqualityComparer<RequestLocalizationOptions?>.Default.Equals(RequestLocalizationOptions, other.RequestLocalizationOptions) && EqualityComparer<string[]?>.Default.Equals(DependencyContainedResources, other.DependencyContainedResources) && EqualityComparer<long>.Default.Equals(MultipartBodyLengthLimit, other.MultipartBodyLengthLimit) && EqualityComparer<FormOptions?>.Default.Equals(FormOptions, other.FormOptions) && EqualityComparer<string[]?>.Default.Equals(GlobalRateLimitExcludePathSegments, other.GlobalRateLimitExcludePathSegments) && EqualityComparer<IJsonTypeInfoResolver?>.Default.Equals(TypeInfoResolver, other.TypeInfoResolver) && EqualityComparer<string>.Default.Equals(ODataRoutePrefix, other.ODataRoutePrefix) && EqualityComparer<IEnumerable<IModelConfiguration>>.Default.Equals(ODataModelConfigurations, other.ODataModelConfigurations));
+    public virtual bool Equals(AspNetCoreOptions? other) => (object)this == other || (base.Equals(other) && EqualityComparer<IConfiguration?>.Default.Equals(Configuration, other!.Configuration) && EqualityComparer<AspNetCoreApplicationType>.Default.Equals(ApplicationType, other.ApplicationType) && EqualityComparer<RouteOptions>.Default.Equals(RouteOptions, other.RouteOptions) && EqualityComparer<HealthChecksHostOptions>.Default.Equals(HealthChecksHostOptions, other.HealthChecksHostOptions) && EqualityComparer<OpenTelemetryOptions>.Default.Equals(OpenTelemetryOptions, other.OpenTelemetryOptions) && EqualityComparer<CorsOptions>.Default.Equals(CorsOptions, other.CorsOptions) && EqualityComparer<bool>.Default.Equals(EnableApiExplorer, other.EnableApiExplorer) && EqualityComparer<OpenApiInfo?>.Default.Equals(OpenApiInfo, other.OpenApiInfo) && EqualityComparer<ApiExplorerOptions?>.Default.Equals(ApiExplorerOptions, other.ApiExplorerOptions) && EqualityComparer<ApiVersioningOptions?>.Default.Equals(ApiVersioningOptions, other.ApiVersioningOptions) && EqualityComparer<ApiBehaviorOptions?>.Default.Equals(ApiBehaviorOptions, other.ApiBehaviorOptions) && EqualityComparer<JalnovikForwardedHeadersOptions>.Default.Equals(ForwardedHeadersOptions, other.ForwardedHeadersOptions) && EqualityComparer<RequestLocalizationOptions?>.Default.Equals(RequestLocalizationOptions, other.RequestLocalizationOptions) && EqualityComparer<string[]?>.Default.Equals(DependencyContainedResources, other.DependencyContainedResources) && EqualityComparer<long>.Default.Equals(MultipartBodyLengthLimit, other.MultipartBodyLengthLimit) && EqualityComparer<FormOptions?>.Default.Equals(FormOptions, other.FormOptions) && EqualityComparer<string[]?>.Default.Equals(GlobalRateLimitExcludePathSegments, other.GlobalRateLimitExcludePathSegments) && EqualityComparer<IJsonTypeInfoResolver?>.Default.Equals(TypeInfoResolver, other.TypeInfoResolver) && EqualityComparer<string>.Default.Equals(ODataRoutePrefix, other.ODataRoutePrefix) && EqualityComparer<IEnumerable<IModelConfiguration>>.Default.Equals(ODataModelConfigurations, other.ODataModelConfigurations));
     //#endregion Specimen support (equality)
 
     //#region Cloning

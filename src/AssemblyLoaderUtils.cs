@@ -52,13 +52,12 @@ public static class AssemblyLoaderUtils
 	public static object[] GetCustomAttributesSafe(MemberInfo member, Type attributeType, bool inherit = false)
 	{
 		ArgumentNullException.ThrowIfNull(member);
-		var attributes = member.GetCustomAttributesData()
+		return member.GetCustomAttributesData()
 			.Where(ca => ca.AttributeType == attributeType || attributeType.IsAssignableFrom(ca.AttributeType))
 			.Concat(inherit && member is Type { BaseType: { } baseType }
 				? GetCustomAttributesSafe(baseType, attributeType, true).Cast<CustomAttributeData>()
 					.Where(ca => ca.AttributeType.GetCustomAttribute<AttributeUsageAttribute>()?.Inherited ?? true)
 				: [])
 			.ToArray();
-		return attributes;
 	}
 }

@@ -8,8 +8,7 @@ namespace Jalnovik.AspNetCore;
 
 internal class ModelStateFeatureFilter() : IAsyncActionFilter {
   public async Task OnActionExecutionAsync(ActionExecutingContext context, ActionExecutionDelegate next) {
-    var state = context.ModelState;
-    context.HttpContext.Features.Set(new ModelStateFeature(state));
+    context.HttpContext.Features.Set(new ModelStateFeature(context.ModelState));
     await next().ConfigureAwait(false);
   }
 

@@ -25,7 +25,7 @@ internal class ClaimsValueProvider(
     string[] claimValues = claimsPrincipal.FindAll(key).Select(claim => claim.Value).ToArray();
     if (claimValues.Length == 0) return ValueProviderResult.None;
 
-    return new((Microsoft.Extensions.Primitives.StringValues)claimValues, CultureInfo.InvariantCulture);
+    return new(claimValues, CultureInfo.InvariantCulture);
   }
 
   #endregion

@@ -15,7 +15,7 @@ internal class PropertyValueProvider(
   public override bool ContainsPrefix(string prefix) => properties.ContainsKey(prefix);
 
   /// <inheritdoc/>
-  public override ValueProviderResult GetValue(string key) => properties.TryGetValue(key, out object? value) ? new((Microsoft.Extensions.Primitives.StringValues)Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture) : ValueProviderResult.None;
+  public override ValueProviderResult GetValue(string key) => properties.TryGetValue(key, out object? value) ? new(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture) : ValueProviderResult.None;
 
   #endregion
 }

@@ -98,9 +98,7 @@ public sealed class ODataQueryOperationTransformer : IOpenApiOperationTransforme
                 continue;
 
             // Clone parameter to avoid shared mutation across operations
-            var parameterClone = CloneParameter(openApiParameter);
-
-            operation.Parameters.Add(parameterClone);
+            operation.Parameters.Add(CloneParameter(openApiParameter));
         }
 
         return Task.CompletedTask;

@@ -16,10 +16,9 @@ public class TenantIdHeaderOperationFilter : IOperationFilter
         _ = context;
 
         operation.Parameters ??= [];
-        var tenantHeaderName = TenantIdHeaderName;
         var hasTenantIdParameter = operation.Parameters.Any(
             parameter => parameter.In == ParameterLocation.Header
-                         && string.Equals(parameter.Name, tenantHeaderName, StringComparison.OrdinalIgnoreCase));
+                         && string.Equals(parameter.Name, TenantIdHeaderName, StringComparison.OrdinalIgnoreCase));
 
         if (hasTenantIdParameter)
         {
@@ -28,7 +27,7 @@ public class TenantIdHeaderOperationFilter : IOperationFilter
 
         operation.Parameters.Add(new OpenApiParameter
         {
-            Name = tenantHeaderName,
+            Name = TenantIdHeaderName,
             Description = "Tenant Identifier",
             In = ParameterLocation.Header,
             Required = false,
