@@ -440,7 +440,7 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
     }
 
     //#endregion Methods
-    //#region Specimen support (printing)
+    //#region Printing
 
     public override string ToString()
     {
@@ -500,36 +500,36 @@ public record AspNetCoreOptions : ApplicationEnvironment, IValidatableObject
         return true;
     }
 
-    //#endregion Specimen support (printing)
-    //#region Specimen support (equality)
+    //#endregion Printing
+    //#region Equality
 
     public override int GetHashCode()
     {
-        int num = base.GetHashCode() * -1521134295 + EqualityComparer<IConfiguration?>.Default.GetHashCode(Configuration);
-        num = num * -1521134295 + EqualityComparer<AspNetCoreApplicationType>.Default.GetHashCode(ApplicationType);
-        num = num * -1521134295 + EqualityComparer<RouteOptions>.Default.GetHashCode(RouteOptions);
-        num = num * -1521134295 + EqualityComparer<HealthChecksHostOptions>.Default.GetHashCode(HealthChecksHostOptions);
-        num = num * -1521134295 + EqualityComparer<OpenTelemetryOptions>.Default.GetHashCode(OpenTelemetryOptions);
-        num = num * -1521134295 + EqualityComparer<CorsOptions>.Default.GetHashCode(CorsOptions);
-        num = num * -1521134295 + EqualityComparer<bool>.Default.GetHashCode(EnableApiExplorer);
-        num = num * -1521134295 + EqualityComparer<OpenApiInfo?>.Default.GetHashCode(OpenApiInfo);
-        num = num * -1521134295 + EqualityComparer<ApiExplorerOptions?>.Default.GetHashCode(ApiExplorerOptions);
-        num = num * -1521134295 + EqualityComparer<ApiVersioningOptions?>.Default.GetHashCode(ApiVersioningOptions);
-        num = num * -1521134295 + EqualityComparer<ApiBehaviorOptions?>.Default.GetHashCode(ApiBehaviorOptions);
-        num = num * -1521134295 + EqualityComparer<JalnovikForwardedHeadersOptions>.Default.GetHashCode(ForwardedHeadersOptions);
-        num = num * -1521134295 + EqualityComparer<RequestLocalizationOptions?>.Default.GetHashCode(RequestLocalizationOptions);
-        num = num * -1521134295 + EqualityComparer<string[]?>.Default.GetHashCode(DependencyContainedResources);
-        num = num * -1521134295 + EqualityComparer<long>.Default.GetHashCode(MultipartBodyLengthLimit);
-        num = num * -1521134295 + EqualityComparer<FormOptions?>.Default.GetHashCode(FormOptions);
-        num = num * -1521134295 + EqualityComparer<string[]?>.Default.GetHashCode(GlobalRateLimitExcludePathSegments);
-        num = num * -1521134295 + EqualityComparer<IJsonTypeInfoResolver?>.Default.GetHashCode(TypeInfoResolver);
-        num = num * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ODataRoutePrefix);
-        num = num * -1521134295 + EqualityComparer<IEnumerable<IModelConfiguration>>.Default.GetHashCode(ODataModelConfigurations);
-        return num;
+        int hashCode = base.GetHashCode() * -1521134295 + EqualityComparer<IConfiguration?>.Default.GetHashCode(Configuration);
+        hashCode = hashCode * -1521134295 + EqualityComparer<AspNetCoreApplicationType>.Default.GetHashCode(ApplicationType);
+        hashCode = hashCode * -1521134295 + EqualityComparer<RouteOptions>.Default.GetHashCode(RouteOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<HealthChecksHostOptions>.Default.GetHashCode(HealthChecksHostOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<OpenTelemetryOptions>.Default.GetHashCode(OpenTelemetryOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<CorsOptions>.Default.GetHashCode(CorsOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<bool>.Default.GetHashCode(EnableApiExplorer);
+        hashCode = hashCode * -1521134295 + EqualityComparer<OpenApiInfo?>.Default.GetHashCode(OpenApiInfo);
+        hashCode = hashCode * -1521134295 + EqualityComparer<ApiExplorerOptions?>.Default.GetHashCode(ApiExplorerOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<ApiVersioningOptions?>.Default.GetHashCode(ApiVersioningOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<ApiBehaviorOptions?>.Default.GetHashCode(ApiBehaviorOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<JalnovikForwardedHeadersOptions>.Default.GetHashCode(ForwardedHeadersOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<RequestLocalizationOptions?>.Default.GetHashCode(RequestLocalizationOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<string[]?>.Default.GetHashCode(DependencyContainedResources);
+        hashCode = hashCode * -1521134295 + EqualityComparer<long>.Default.GetHashCode(MultipartBodyLengthLimit);
+        hashCode = hashCode * -1521134295 + EqualityComparer<FormOptions?>.Default.GetHashCode(FormOptions);
+        hashCode = hashCode * -1521134295 + EqualityComparer<string[]?>.Default.GetHashCode(GlobalRateLimitExcludePathSegments);
+        hashCode = hashCode * -1521134295 + EqualityComparer<IJsonTypeInfoResolver?>.Default.GetHashCode(TypeInfoResolver);
+        hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(ODataRoutePrefix);
+        hashCode = hashCode * -1521134295 + EqualityComparer<IEnumerable<IModelConfiguration>>.Default.GetHashCode(ODataModelConfigurations);
+        return hashCode;
     }
 
     public virtual bool Equals(AspNetCoreOptions? other) => (object)this == other || (base.Equals(other) && EqualityComparer<IConfiguration?>.Default.Equals(Configuration, other!.Configuration) && EqualityComparer<AspNetCoreApplicationType>.Default.Equals(ApplicationType, other.ApplicationType) && EqualityComparer<RouteOptions>.Default.Equals(RouteOptions, other.RouteOptions) && EqualityComparer<HealthChecksHostOptions>.Default.Equals(HealthChecksHostOptions, other.HealthChecksHostOptions) && EqualityComparer<OpenTelemetryOptions>.Default.Equals(OpenTelemetryOptions, other.OpenTelemetryOptions) && EqualityComparer<CorsOptions>.Default.Equals(CorsOptions, other.CorsOptions) && EqualityComparer<bool>.Default.Equals(EnableApiExplorer, other.EnableApiExplorer) && EqualityComparer<OpenApiInfo?>.Default.Equals(OpenApiInfo, other.OpenApiInfo) && EqualityComparer<ApiExplorerOptions?>.Default.Equals(ApiExplorerOptions, other.ApiExplorerOptions) && EqualityComparer<ApiVersioningOptions?>.Default.Equals(ApiVersioningOptions, other.ApiVersioningOptions) && EqualityComparer<ApiBehaviorOptions?>.Default.Equals(ApiBehaviorOptions, other.ApiBehaviorOptions) && EqualityComparer<JalnovikForwardedHeadersOptions>.Default.Equals(ForwardedHeadersOptions, other.ForwardedHeadersOptions) && EqualityComparer<RequestLocalizationOptions?>.Default.Equals(RequestLocalizationOptions, other.RequestLocalizationOptions) && EqualityComparer<string[]?>.Default.Equals(DependencyContainedResources, other.DependencyContainedResources) && EqualityComparer<long>.Default.Equals(MultipartBodyLengthLimit, other.MultipartBodyLengthLimit) && EqualityComparer<FormOptions?>.Default.Equals(FormOptions, other.FormOptions) && EqualityComparer<string[]?>.Default.Equals(GlobalRateLimitExcludePathSegments, other.GlobalRateLimitExcludePathSegments) && EqualityComparer<IJsonTypeInfoResolver?>.Default.Equals(TypeInfoResolver, other.TypeInfoResolver) && EqualityComparer<string>.Default.Equals(ODataRoutePrefix, other.ODataRoutePrefix) && EqualityComparer<IEnumerable<IModelConfiguration>>.Default.Equals(ODataModelConfigurations, other.ODataModelConfigurations));
-    //#endregion Specimen support (equality)
+    //#endregion Equality
 
     //#region Cloning
 

@@ -9,7 +9,7 @@ public static class ModelExtensions
     public static void Copy<T>(this T from, T to)
     {
         PropertyInfo[] properties = typeof(T).GetProperties()
-            .Where(_ => _.CanRead && _.CanWrite && !HasODataNotUpdateAttribute(_) && IsValidPropertyType(_.PropertyType))
+            .Where(property => property.CanRead && property.CanWrite && !HasODataNotUpdateAttribute(property) && IsValidPropertyType(property.PropertyType))
             .ToArray();
 
         foreach (PropertyInfo property in properties)

@@ -7,7 +7,7 @@ namespace Jalnovik.AspNetCore.OpenApi;
 
 public class ApiVersionOperationFilter : IOperationFilter
 {
-    private const string AppVersionParameterName = "api-version";
+    private const string ApiVersionParameterName = "api-version";
 
     public void Apply(OpenApiOperation operation, OperationFilterContext context)
     {
@@ -15,7 +15,7 @@ public class ApiVersionOperationFilter : IOperationFilter
 
         bool hasApiVersionParameter = operation.Parameters.Any(parameter =>
             parameter.In == ParameterLocation.Query &&
-            string.Equals(parameter.Name, AppVersionParameterName, StringComparison.OrdinalIgnoreCase));
+            string.Equals(parameter.Name, ApiVersionParameterName, StringComparison.OrdinalIgnoreCase));
 
         if (hasApiVersionParameter) return;
 
@@ -29,7 +29,7 @@ public class ApiVersionOperationFilter : IOperationFilter
 
         operation.Parameters.Add(new OpenApiParameter
         {
-            Name = AppVersionParameterName,
+            Name = ApiVersionParameterName,
             Description = "API Version",
             In = ParameterLocation.Query,
             Required = isRequired,

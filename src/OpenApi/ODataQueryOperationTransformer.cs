@@ -7,7 +7,7 @@ namespace Jalnovik.AspNetCore.OpenApi;
 
 public sealed class ODataQueryOperationTransformer : IOpenApiOperationTransformer
 {
-    private static readonly FrozenDictionary<string, OpenApiParameter> Parameters = new List<(string, string, OpenApiSchema)>
+    private static readonly FrozenDictionary<string, OpenApiParameter> Parameters = new List<(string Name, string Description, OpenApiSchema Schema)>
     {
         ("$count", 
          "Indicates whether the total count of items should be returned. Example: true.", 
@@ -62,11 +62,11 @@ public sealed class ODataQueryOperationTransformer : IOpenApiOperationTransforme
          new OpenApiSchema { Type = JsonSchemaType.String })
     }.Select(p => new OpenApiParameter
     {
-        Name = p.Item1,
-        Description = p.Item2,
+        Name = p.Name,
+        Description = p.Description,
         Required = false,
         In = ParameterLocation.Query,
-        Schema = p.Item3
+        Schema = p.Schema
     }).ToFrozenDictionary(p => p.Name, StringComparer.OrdinalIgnoreCase);
 
     public Task TransformAsync(
@@ -74,8 +74,8 @@ public sealed class ODataQueryOperationTransformer : IOpenApiOperationTransforme
         OpenApiOperationTransformerContext context,
         CancellationToken cancellationToken)
     {
-        var eq = context.Description.ActionDescriptor.EndpointMetadata.OfType<EnableQueryAttribute>().FirstOrDefault();
-        if (eq is null)
+        var queryAttribute = context.Description.ActionDescriptor.EndpointMetadata.OfType<EnableQueryAttribute>().FirstOrDefault();
+        if (queryAttribute is null)
             return Task.CompletedTask;
 
         operation.Parameters ??= [];
@@ -85,7 +85,7 @@ public sealed class ODataQueryOperationTransformer : IOpenApiOperationTransforme
             .Select(p => p.Name)
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
-        var allowed = eq.AllowedQueryOptions;
+        var allowed = queryAttribute.AllowedQueryOptions;
 
         foreach (var openApiParameter in Parameters.Values)
         {
